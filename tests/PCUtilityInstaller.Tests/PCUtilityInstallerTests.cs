@@ -31,7 +31,7 @@ namespace PCUtilityInstaller.Tests
         private readonly string backups = Path.Combine(Path.GetTempPath(), "G-scan PC Utility");
         private readonly bool backupsExisted;
 
-        public PCUtilityInstallerTests(TempRegistry registry)
+        public PCUtilityInstallerTests()
         {
             folder = root + "/";
             Directory.CreateDirectory(folder + "pcutil/CFG");
