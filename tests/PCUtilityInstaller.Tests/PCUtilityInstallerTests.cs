@@ -29,6 +29,8 @@ namespace PCUtilityInstaller.Tests
         private readonly string folder;
         private readonly string list;
         private readonly string backups = Path.Combine(Path.GetTempPath(), "G-scan PC Utility");
+        private readonly string backupConfig;
+        private readonly string backupVersion;
         private readonly bool backupsExisted;
 
         public PCUtilityInstallerTests()
@@ -41,12 +43,14 @@ namespace PCUtilityInstaller.Tests
             list = root + "/regsvr32.list";
             Environment.SetEnvironmentVariable("REGSVR32_LIST", list);
             backupsExisted = Directory.Exists(backups);
+            backupConfig = Path.Combine(backups, "AMUtilConfig.ini");
+            backupVersion = Path.Combine(backups, "DownloadedServerVersion.dat");
         }
 
         public void Dispose()
         {
-            File.Delete(Path.Combine(backups, "AMUtilConfig.ini"));
-            File.Delete(Path.Combine(backups, "DownloadedServerVersion.dat"));
+            File.Delete(backupConfig);
+            File.Delete(backupVersion);
             if (!backupsExisted && Directory.Exists(backups))
                 Directory.Delete(backups);
             Directory.Delete(root, true);
@@ -71,8 +75,8 @@ namespace PCUtilityInstaller.Tests
         public void Install_StoresFolder_RegistersControls_AndRestoresBackups()
         {
             Directory.CreateDirectory(backups);
-            File.WriteAllText(Path.Combine(backups, "AMUtilConfig.ini"), "backed-up config");
-            File.WriteAllText(Path.Combine(backups, "DownloadedServerVersion.dat"), "backed-up version");
+            File.WriteAllText(backupConfig, "backed-up config");
+            File.WriteAllText(backupVersion, "backed-up version");
 
             Installer().Install(new Hashtable());
 
@@ -81,8 +85,8 @@ namespace PCUtilityInstaller.Tests
             Assert.Equal(Controls(), Registered());
             Assert.Equal("backed-up config", File.ReadAllText(folder + "pcutil/CFG/AMUtilConfig.ini"));
             Assert.Equal("backed-up version", File.ReadAllText(folder + "pcutil/VER/DownloadedServerVersion.dat"));
-            Assert.False(File.Exists(Path.Combine(backups, "AMUtilConfig.ini")));
-            Assert.False(File.Exists(Path.Combine(backups, "DownloadedServerVersion.dat")));
+            Assert.False(File.Exists(backupConfig));
+            Assert.False(File.Exists(backupVersion));
         }
 
         [Fact]
