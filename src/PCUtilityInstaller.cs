@@ -72,7 +72,7 @@ namespace PCUtilityInstaller
             try
             {
                 // /s suppresses regsvr32 dialogs, and the quotes keep paths with spaces intact.
-                // The exit code is never read, and any start failure is swallowed.
+                // A start failure or a nonzero exit code shows a dialog.
                 var arg = "/s \"" + filePath + "\"";
                 var proc = new Process()
                 {
@@ -90,10 +90,15 @@ namespace PCUtilityInstaller
                 // This waits for each regsvr32 run to finish, so the two controls register one
                 // after the other.
                 proc.WaitForExit();
+                if (proc.ExitCode != 0)
+                {
+                    MessageBox.Show("RegisterDllError: exit code " + proc.ExitCode + ", " + filePath);
+                }
                 proc.Close();
             }
-            catch (Exception)
+            catch (Exception ex)
             {
+                MessageBox.Show("RegisterDllError: " + ex.Message);
             }
         }
 
